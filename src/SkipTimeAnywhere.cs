@@ -234,6 +234,8 @@ namespace SoDQuickRest
         // Skip a set number of hours, from wherever you are.
         internal static void Skip(float hours, string what)
         {
+            // Set before the speed change below, so its postfix applies the skip speed.
+            OwnSpeed = Plugin.SkipSpeed.Value;
             if (!Own)
             {
                 Own = true;
@@ -244,7 +246,6 @@ namespace SoDQuickRest
             // Capped at 24 hours like StartOrExtend, so repeated skips never ask for more than one
             // day.
             HoursLeft = Math.Min(HoursLeft + hours, 24f);
-            OwnSpeed = Plugin.SkipSpeed.Value;
             Plugin.L.LogInfo($"[REST] skip {hours:0.00} h ({what}), until {Fmt(Clock + HoursLeft)}");
             Note($"Skipping to {Fmt(Clock + HoursLeft)}.");
         }

@@ -129,11 +129,12 @@ public class Interactable : Il2CppObjectBase
 
     public string GetName() => preset.name;
 
-    // One action a button: its own key, or the primary one.
+    // The actions of phase 1 while a pass runs, else of phase 0; one a button: its own key, or the primary one.
     public void UpdateCurrentActions()
     {
         currentActions.Clear();
-        foreach (var a in preset.GetActions(0) ?? new List<InteractablePreset.InteractionAction>())
+        int phase = Player.Instance.spendingTimeMode && !Player.Instance.setAlarmMode ? 1 : 0;
+        foreach (var a in preset.GetActions(phase) ?? new List<InteractablePreset.InteractionAction>())
             currentActions[a.useDefaultKeySetting ? InteractablePreset.InteractionKey.primary : a.keyOverride] = new InteractableCurrentAction { currentAction = a };
     }
 

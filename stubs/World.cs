@@ -40,13 +40,14 @@ public static class World
         Watch = new FirstPersonItem { name = "Watch" };
 
         ChairPreset = new InteractablePreset { name = "Chair" };
-        ChairPreset.actions[0] = new List<InteractionAction>();
-        foreach (var (interaction, aiAction, key) in new[] {
-            ("Alarm Forward", "WatchForward", InteractionKey.scrollAxisUp), ("Alarm Back", "", InteractionKey.scrollAxisDown),
-            ("Switch Hours/Minutes", "HoursMinutesToggle", InteractionKey.alternative), ("Cancel", "CancelPassTime", InteractionKey.secondary),
-            ("Get Up", "Return", InteractionKey.jump) })
+        // Phase 0 is the pass-time menu while the alarm is set, phase 1 a pass running.
+        foreach (var (phase, interaction, aiAction, key) in new[] {
+            (0, "Alarm Forward", "WatchForward", InteractionKey.scrollAxisUp), (0, "Alarm Back", "", InteractionKey.scrollAxisDown),
+            (0, "Switch Hours/Minutes", "HoursMinutesToggle", InteractionKey.alternative), (0, "Get Up", "Return", InteractionKey.jump),
+            (1, "Cancel", "CancelPassTime", InteractionKey.secondary) })
         {
-            ChairPreset.actions[0].Add(new InteractionAction
+            if (!ChairPreset.actions.ContainsKey(phase)) ChairPreset.actions[phase] = new List<InteractionAction>();
+            ChairPreset.actions[phase].Add(new InteractionAction
             {
                 interactionName = interaction, action = new AIActionPreset { name = aiAction }, keyOverride = key, availableWhileLockedIn = true,
             });

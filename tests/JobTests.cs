@@ -194,12 +194,15 @@ public class JobTests : Host
             Assert.Equal(1f, Multiplier);
         }
 
-        World.Sit();
+        // The game's pass in the standing menu: cancelled, and the menu closed.
+        FirstPersonItemController.Instance.currentItem = World.Watch;
+        Run(2f);
         World.Go();
         Frame();
         MurderController.Instance.OnVictimKilled();
         Assert.Equal("You woke up: there has been a murder", LastMessage);
         Assert.False(P.spendingTimeMode);
+        Assert.Null(InteractionController.Instance.lockedInInteraction);
     }
 
     [Fact]

@@ -138,7 +138,7 @@ public class Interactable : Il2CppObjectBase
             currentActions[a.useDefaultKeySetting ? InteractablePreset.InteractionKey.primary : a.keyOverride] = new InteractableCurrentAction { currentAction = a };
     }
 
-    public void SafeDelete(bool removeFromInventory = false) { node = null; }
+    public void SafeDelete(bool removeFromInventory = false) { }
 
     // An action runs the ActionController method its AI action is named after.
     public void OnInteraction(InteractablePreset.InteractionAction action, Actor who, bool allowDelays = true, float additionalDelay = 0f)

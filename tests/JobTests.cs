@@ -208,27 +208,20 @@ public class JobTests : Host
     [Fact]
     public void Falling_warmth_or_health_wakes_but_warming_or_healing_does_not()
     {
-        P.heat = 0.1f;
-        StartWait();
-        Run(0.3f);
-        P.heat = 0.12f;
-        Run(0.3f);
-        Assert.Equal(80f, Multiplier);
-        P.heat = 0.05f;
-        Run(0.3f);
-        Assert.Equal("You stopped waiting: you are getting cold", LastMessage);
+        var bodies = new (Action<float> set, string why)[] { (v => P.heat = v, "cold"), (v => P.currentHealth = v * P.maximumHealth, "hurt") };
+        foreach (var (set, why) in bodies)
+        {
+            set(0.1f);
+            StartWait();
+            Run(0.3f);
+            set(0.12f);
+            Run(0.3f);
+            Assert.Equal(80f, Multiplier);
+            set(0.05f);
+            Run(0.3f);
+            Assert.Equal("You stopped waiting: you are getting " + why, LastMessage);
+        }
         Assert.Contains("lowest warmth 0.05", Log);
-
-        P.heat = 1f;
-        P.currentHealth = 40f;
-        StartWait();
-        Run(0.3f);
-        P.currentHealth = 45f;
-        Run(0.3f);
-        Assert.Equal(80f, Multiplier);
-        P.currentHealth = 30f;
-        Run(0.3f);
-        Assert.Equal("You stopped waiting: you are getting hurt", LastMessage);
     }
 
     [Fact]

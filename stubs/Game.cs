@@ -241,42 +241,32 @@ public class TelephoneController : MonoBehaviour
 {
     public class PhoneCall : Il2CppObjectBase { public Telephone toNS; }
     public static TelephoneController Instance;
-    public readonly List<PhoneCall> activeCalls = new();
-    public void AddActiveCall(PhoneCall newCall) { activeCalls.Add(newCall); }
+    public void AddActiveCall(PhoneCall newCall) { }
 }
 
 public class NewDoor : MonoBehaviour
 {
-    public int knocks;
-    public void OnKnock(Actor actor, int knockCount = 2, float forceAdditionalUrgency = 0f) { knocks += knockCount; }
+    public void OnKnock(Actor actor, int knockCount = 2, float forceAdditionalUrgency = 0f) { }
 }
 
 public class MurderController : MonoBehaviour
 {
     public static MurderController Instance;
-    public int victims, discovered;
-    public void OnVictimKilled() { victims++; }
-    public void OnVictimDiscovery() { discovered++; }
+    public void OnVictimKilled() { }
+    public void OnVictimDiscovery() { }
 }
 
 public class Case : Il2CppObjectBase
 {
     public enum CaseType { murder }
     public enum CaseStatus { handInNotCollected }
-    public string name;
 }
 
 public class CasePanelController : MonoBehaviour
 {
     public static CasePanelController Instance;
-    public readonly List<Case> activeCases = new();
 
-    public Case CreateNewCase(Case.CaseType newType, Case.CaseStatus newStatus, bool isSilent = false, string caseName = "New Case")
-    {
-        var c = new Case { name = caseName };
-        activeCases.Add(c);
-        return c;
-    }
+    public Case CreateNewCase(Case.CaseType newType, Case.CaseStatus newStatus, bool isSilent = false, string caseName = "New Case") => new Case();
 }
 
 public static class Strings

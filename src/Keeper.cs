@@ -415,6 +415,7 @@ internal static class StandMenu
             {
                 Plugin.L.LogInfo($"[REST] stand menu closed (now locked into '{(locked == null ? "nothing" : locked.GetName())}', passing time {p.spendingTimeMode})");
                 Active = false;
+                if (chairPreset != null) AllowWhileTrespassing(chairPreset, false);
                 Cleanup();
                 // A one-second hold keeps the still-standing check from reopening the menu at once
                 // after it closes.
@@ -546,7 +547,7 @@ internal static class StandMenu
     }
 
     // The chair actions that are not illegal themselves are allowed while
-    // trespassing as long as the menu is open, and put back on Close.
+    // trespassing as long as the menu is open, and put back when it closes.
     static readonly List<InteractablePreset.InteractionAction> unlocked = new List<InteractablePreset.InteractionAction>();
 
     static void AllowWhileTrespassing(InteractablePreset preset, bool on)
@@ -564,7 +565,7 @@ internal static class StandMenu
                     {
                         if (a == null) continue;
                         // Actions already allowed or illegal in themselves are left alone and not
-                        // recorded, so Close only turns back what was changed here.
+                        // recorded, so closing the menu only turns back what was changed here.
                         if (a.availableWhileIllegal || a.actionIsIllegal) continue;
                         a.availableWhileIllegal = true;
                         unlocked.Add(a);

@@ -101,6 +101,7 @@ public class RuleTests : Host
         InteractionController.Instance.SetLockedInInteractionMode(null);
         Frame();
         Assert.Contains("stand menu closed", Log);
+        Assert.False(World.ChairPreset.actions[0].Single(a => a.interactionName == "Get Up").availableWhileIllegal);
     }
 
     [Fact]

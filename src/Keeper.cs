@@ -2,7 +2,6 @@
 // the standing menu, the body-check while resting, and keeping the rest speed up.
 using System.Collections.Generic;
 using BepInEx.Configuration;
-using BepInEx.Logging;
 using UnityEngine;
 
 namespace SoDQuickRest;

@@ -1,5 +1,3 @@
-using HarmonyLib;
-
 namespace SoDQuickRest {
 
     // Rows for a quick menu owned by another mod, which finds this class and calls Entries().

@@ -1,7 +1,3 @@
-using HarmonyLib;
-using UnityEngine;
-using UnityEngine.EventSystems;
-
 namespace SoDQuickRest {
 
     /// <summary>

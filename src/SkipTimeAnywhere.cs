@@ -3,8 +3,6 @@ using BepInEx;
 using BepInEx.Configuration;
 using BepInEx.Logging;
 using BepInEx.Unity.IL2CPP;
-using Il2CppInterop.Runtime;
-using Il2CppSystem.Collections.Generic;
 using HarmonyLib;
 using UnityEngine;
 

@@ -197,8 +197,3 @@ namespace UnityEngine
         public static void Label(Rect position, string text, GUIStyle style) => Labels.Add(text);
     }
 }
-
-namespace UnityEngine.EventSystems
-{
-    public class EventSystem { }
-}

@@ -56,7 +56,7 @@ namespace SoDQuickRest {
                 // Contains plus Replace keeps any text around the old name, such as a key hint.
                 if (n == null || !n.Contains(From)) return;
                 busy = true;
-                c.SetControlText(c.key, n.Replace(From, SkipPrompts.All), false);
+                c.SetControlText(c.key, n.Replace(From, SkipPrompts.Alarm), false);
             } catch {
             } finally {
                 // finally clears the flag even when SetControlText throws, so relabeling isn't

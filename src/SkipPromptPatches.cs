@@ -32,7 +32,7 @@ namespace SoDQuickRest {
         [HarmonyPrefix]
         static bool Pressed(InteractablePreset.InteractionAction action) {
             string nm = action?.interactionName;
-            if (nm == SkipPrompts.Hour || nm == SkipPrompts.All) {
+            if (nm == SkipPrompts.Hour || nm == SkipPrompts.Alarm) {
                 // Both prompts share one debounce, and a press it rejects is still kept from the
                 // game.
                 if (!Rest.Debounce()) return false;
@@ -41,7 +41,7 @@ namespace SoDQuickRest {
                 Rest.Skip(1f, "one hour");
                 return false;
             }
-            if (nm == SkipPrompts.All) {
+            if (nm == SkipPrompts.Alarm) {
                 // Measured again here, at the moment of the press.
                 float ahead = Rest.AlarmHoursAhead();
                 Plugin.L.LogInfo($"[REST] Skip To Alarm prompt pressed, alarm {ahead:0.00} h ahead");

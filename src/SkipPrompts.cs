@@ -7,9 +7,9 @@ namespace SoDQuickRest {
     internal static class SkipPrompts {
 
         internal const string Hour = "Skip One Hour";
-        internal const string All = "Skip To Alarm";
+        internal const string Alarm = "Skip To Alarm";
 
-        static InteractablePreset.InteractionAction all;
+        static InteractablePreset.InteractionAction alarm;
         static bool swapLogged;
 
         // The game's own pass-time prompts, kept as sources for the prompts added while resting.
@@ -32,11 +32,11 @@ namespace SoDQuickRest {
 
                 // One shared copy takes the first toggle's key settings; later toggles reuse it
                 // even if their keys differ.
-                all ??= Copy(action, All, action.useDefaultKeySetting, action.keyOverride);
-                kv.Value.currentAction = all;
+                alarm ??= Copy(action, Alarm, action.useDefaultKeySetting, action.keyOverride);
+                kv.Value.currentAction = alarm;
                 if (!swapLogged) {
                     swapLogged = true;
-                    Plugin.L.LogInfo($"[REST] prompt on {kv.Key} is now {All}");
+                    Plugin.L.LogInfo($"[REST] prompt on {kv.Key} is now {Alarm}");
                 }
             }
         }
@@ -54,7 +54,7 @@ namespace SoDQuickRest {
                 string nm = acts[i]?.interactionName;
                 // A list already holding the copy was handled on an earlier call, which keeps
                 // repeat calls from changing it twice.
-                if (nm == All) return;
+                if (nm == Alarm) return;
                 if (nm == "Alarm Forward") {
                     hasForward = true;
                     // The first Alarm Forward and toggle seen are kept as sources for the resting
@@ -71,8 +71,8 @@ namespace SoDQuickRest {
 
             var src = acts[toggleAt];
 
-            all ??= Copy(src, All, src.useDefaultKeySetting, src.keyOverride);
-            acts[toggleAt] = all;
+            alarm ??= Copy(src, Alarm, src.useDefaultKeySetting, src.keyOverride);
+            acts[toggleAt] = alarm;
             if (!logged) {
                 logged = true;
                 Plugin.L.LogInfo("[REST] Skip To Alarm replaces Switch Hours/Minutes in the pass-time menu");
@@ -80,7 +80,7 @@ namespace SoDQuickRest {
         }
 
         static bool logged;
-        static InteractablePreset.InteractionAction runAll;
+        static InteractablePreset.InteractionAction runAlarm;
         static InteractablePreset.InteractionAction runHour;
 
         // Adds the skip prompts at the end of the list while the player is passing time,
@@ -99,7 +99,7 @@ namespace SoDQuickRest {
                     if (a == null) continue;
                     // The added prompts are matched by Pointer, so a game prompt with the same
                     // name is never removed.
-                    if ((runAll != null && a.Pointer == runAll.Pointer)
+                    if ((runAlarm != null && a.Pointer == runAlarm.Pointer)
                         || (runHour != null && a.Pointer == runHour.Pointer))
                         acts.RemoveAt(i);
                 }
@@ -111,7 +111,7 @@ namespace SoDQuickRest {
             for (int i = 0; i < acts.Count; i++) {
                 string nm = acts[i]?.interactionName;
                 // Either name present means the prompts are already in, so none are added twice.
-                if (nm == All || nm == Hour) return;
+                if (nm == Alarm || nm == Hour) return;
                 if (nm == "Cancel") cancel = acts[i];
                 if (nm == "Get Up" && getUp == null) getUp = acts[i];
             }
@@ -125,8 +125,8 @@ namespace SoDQuickRest {
             if (toggleSrc != null) {
                 // Slot runs only when the prompt is first built, so a config change takes effect
                 // on the next launch.
-                runAll ??= Slot(Mixed(cancel, toggleSrc, All), Plugin.PromptAlarmSlot.Value);
-                acts.Add(runAll);
+                runAlarm ??= Slot(Mixed(cancel, toggleSrc, Alarm), Plugin.PromptAlarmSlot.Value);
+                acts.Add(runAlarm);
             }
             if (forwardSrc != null) {
                 runHour ??= Slot(Mixed(cancel, forwardSrc, Hour), Plugin.PromptHourSlot.Value);

@@ -232,7 +232,7 @@ public partial class Keeper : MonoBehaviour
             }
 
             // Skip to the current alarm setting, only while a pass is running.
-            if (!ctrl && Plugin.ReplaceHoursToggle!.Value &&
+            if (!ctrl && Plugin.ReplaceHoursToggle.Value &&
                 (Input.GetKeyDown(KeyCode.R) || (running && KeyDown(ref padAlarm, Plugin.PadAlarm))))
             {
                 if (Rest.Debounce())

@@ -13,11 +13,11 @@ namespace SoDQuickRest {
         static void Name(Interactable __instance, ref string __result) {
             // The seat is compared by Pointer, so any managed wrapper over the same native object
             // counts as the seat.
-            Interactable os = StandMenu.Spot;
-            if (os == null) return;
+            Interactable seat = StandMenu.Spot;
+            if (seat == null) return;
             try {
                 // A failed Pointer read leaves the game's own name in place.
-                if (__instance.Pointer == os.Pointer) __result = "Watch";
+                if (__instance.Pointer == seat.Pointer) __result = "Watch";
             } catch {
             }
         }
@@ -25,14 +25,14 @@ namespace SoDQuickRest {
         // Moving the player onto the seat is skipped, so the player stays where they are.
         [HarmonyPatch(typeof(Player), "TransformPlayerController")]
         [HarmonyPrefix]
-        static bool NoReturnWrite(Interactable newInteractable) {
-            Interactable os = StandMenu.Spot;
+        static bool NoSeatMove(Interactable newInteractable) {
+            Interactable seat = StandMenu.Spot;
             // With no stand menu seat, every transform runs as normal.
-            if (os == null || newInteractable == null) return true;
+            if (seat == null || newInteractable == null) return true;
             try {
                 // A failed compare lets the game move the player, so the move is only ever skipped
                 // for the seat itself.
-                if (newInteractable.Pointer != os.Pointer) return true;
+                if (newInteractable.Pointer != seat.Pointer) return true;
             } catch {
                 return true;
             }
